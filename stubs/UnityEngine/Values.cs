@@ -81,14 +81,12 @@ namespace UnityEngine
         private readonly float _r;
         private readonly float _g;
         private readonly float _b;
-        private readonly float _a;
 
-        public Color(float r, float g, float b, float a = 1)
+        public Color(float r, float g, float b)
         {
             _r = r;
             _g = g;
             _b = b;
-            _a = a;
         }
     }
 
