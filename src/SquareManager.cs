@@ -547,13 +547,13 @@ public class SquareManager : MonoBehaviour
                 middleCheckerBox.CurrentCheckers[0].FadeAway();
             }
         }
-        // If the piece or destination is missing no animation runs and the turn passes
-        // immediately.
+        // If the piece or destination is missing no animation runs; Black's turn passes
+        // immediately, while Red keeps the turn and the reset started above frees the board.
         if (destinationCheckerBox && pieceToMove)
         {
             StartCoroutine(MovePiecePosition(pieceToMove.gameObject, pieceToMove.transform.position, newPosition, destinationCheckerBox));
         }
-        else
+        else if (CurrentTurnColor == CheckerColor.Black)
         {
             Debug.LogWarning("Switching on Move");
             SwitchTurns();
@@ -681,11 +681,11 @@ public class SquareManager : MonoBehaviour
                 {
                     var potentialDestinations = GeneratePotentialDestinations(blackCheckerPiece.LastBox).Where(x => x != null).ToArray();
                     potentialDestinations.ShuffleArray();
-                    // This stops at the first piece with no moves, leaving destination null;
-                    // SimulateMove then restarts the search, which reshuffles.
+                    // A piece with no moves is skipped; when no piece has one, destination stays
+                    // null and SimulateMove passes the turn back.
                     if (!potentialDestinations.Any())
                     {
-                        break;
+                        continue;
                     }
 
                     destinationBox = blackCheckerPiece.LastBox;
@@ -708,7 +708,7 @@ public class SquareManager : MonoBehaviour
         }
         if (destination == null)
         {
-            StartCoroutine(TakeAiTurn());
+            SwitchTurns();
             yield break;
         }
         float timer = 0f;
@@ -763,8 +763,8 @@ public class SquareManager : MonoBehaviour
 
     /// <summary>
     /// Aborts any move in progress: a black move under way hands the turn to Red, all state flags
-    /// and highlights are cleared and every coroutine on this object stops, including animations
-    /// and AI turns.
+    /// and highlights are cleared, every coroutine on this object stops, including animations and AI
+    /// turns, and a pending AI turn is cancelled.
     /// </summary>
     public void BombPause ()
     {
@@ -784,6 +784,7 @@ public class SquareManager : MonoBehaviour
         }
         Debug.Log("BombPause");
         StopAllCoroutines();
+        CancelInvoke("AITurn");
     }
 
     /// <summary>

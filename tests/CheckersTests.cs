@@ -104,6 +104,19 @@ public class CheckersTests
     }
 
     [Fact]
+    public void Move_FromASquareLeftEmptyKeepsRedsTurnAndFreesTheBoard()
+    {
+        CheckersScene.Click(3, 3);
+        _squareManager.ResetConnections();
+        CheckersScene.Click(4, 4);
+        CheckersScene.Wait(0.2f);
+        Assert.True(CheckersScene.PieceAt(3, 3));
+        Assert.Equal(CheckerColor.Red, _squareManager.CurrentTurnColor);
+        CheckersScene.Click(3, 3);
+        Assert.Equal(new[] { new Vector2Int(3, 3) }, Highlighted(_squareManager.PlayerSelectColor));
+    }
+
+    [Fact]
     public void Capture_RemovesTheJumpedPieceAndLocksRedIntoTheExtraJump()
     {
         CheckersScene.PieceAt(3, 7).FadeAway();
@@ -187,6 +200,24 @@ public class CheckersTests
     }
 
     [Fact]
+    public void ComputerTurn_PassesBackWhenNoBlackPieceCanMove()
+    {
+        // Red on rows 4 and 5 blocks every black man on row 6 and every landing behind it.
+        for (int x = 1; x < 9; x++)
+        {
+            Place(CheckersScene.PieceAt(x, x % 2 == 0 ? 2 : 3), x, x % 2 == 0 ? 4 : 5);
+        }
+        CheckersScene.Wait(0.1f);
+        var blackPositions = _squareManager.BlackCheckerPieces.Select(x => x.transform.position).ToArray();
+        CheckersScene.Click(1, 1);
+        CheckersScene.Click(2, 2);
+        CheckersScene.Wait(1);
+
+        Assert.Equal(CheckerColor.Red, _squareManager.CurrentTurnColor);
+        Assert.Equal(blackPositions, _squareManager.BlackCheckerPieces.Select(x => x.transform.position));
+    }
+
+    [Fact]
     public void Finger_FollowsThePointerShowsOnRedsTurnAndStaysHiddenInBombPause()
     {
         var finger = _squareManager.Finger.GetComponent<SpriteRenderer>();
@@ -201,14 +232,15 @@ public class CheckersTests
         Assert.Equal(CheckerColor.Black, _squareManager.CurrentTurnColor);
         Assert.False(finger.enabled);
 
-        // With no black piece left the computer passes the turn straight back, here inside a pause.
+        // With no black piece left the computer passes the turn straight back once the pause is over.
         _squareManager.BombPause();
         CheckersScene.Wait(0.2f);
-        Assert.Equal(CheckerColor.Red, _squareManager.CurrentTurnColor);
+        Assert.Equal(CheckerColor.Black, _squareManager.CurrentTurnColor);
         Assert.False(finger.enabled);
 
         _squareManager.BombResume();
-        CheckersScene.Wait(0.1f);
+        CheckersScene.Wait(1.1f);
+        Assert.Equal(CheckerColor.Red, _squareManager.CurrentTurnColor);
         Assert.True(finger.enabled);
     }
 
@@ -253,6 +285,24 @@ public class CheckersTests
         CheckersScene.Wait(0.1f);
         CheckersScene.Click(1, 3);
         Assert.Equal(new[] { new Vector2Int(1, 3) }, Highlighted(_squareManager.PlayerSelectColor));
+    }
+
+    [Fact]
+    public void BombPause_BeforeTheComputerStartsLetsItMoveOnceOnResume()
+    {
+        var blackPositions = _squareManager.BlackCheckerPieces.Select(x => x.transform.position).ToArray();
+        CheckersScene.Click(3, 3);
+        CheckersScene.Click(4, 4);
+        CheckersScene.Wait(0.25f);
+        Assert.Equal(CheckerColor.Black, _squareManager.CurrentTurnColor);
+        _squareManager.BombPause();
+        CheckersScene.Wait(0.2f);
+        _squareManager.BombResume();
+        CheckersScene.Wait(3);
+
+        var rowsMoved = _squareManager.BlackCheckerPieces.Select((x, i) => Math.Abs(x.transform.position.y - blackPositions[i].y)).Sum();
+        Assert.Equal(1, rowsMoved, 3);
+        Assert.Equal(CheckerColor.Red, _squareManager.CurrentTurnColor);
     }
 
     [Fact]

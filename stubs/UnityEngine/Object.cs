@@ -180,6 +180,11 @@ namespace UnityEngine
             _invokes.Add(new KeyValuePair<string, float>(methodName, Time._now + time));
         }
 
+        public void CancelInvoke(string methodName)
+        {
+            _invokes.RemoveAll(x => x.Key == methodName);
+        }
+
         internal void Call(string methodName)
         {
             GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
