@@ -29,7 +29,7 @@ public class SquareManager : MonoBehaviour
     /// Origin square picked by SetStartSquare; it is cleared on every new selection and consumed by
     /// the one-argument MovePiece, so a destination click with no selection moves nothing.
     /// </summary>
-    CheckerBox _boxToMoveFrom2;
+    CheckerBox _boxToMoveFrom;
 
     public float TimeToMoveOneSpace;
     public CheckerColor CurrentTurnColor;
@@ -133,7 +133,7 @@ public class SquareManager : MonoBehaviour
 
     public void SetStartSquare(CheckerBox checkerBox, bool isAI = false)
     {
-        _boxToMoveFrom2 = null;
+        _boxToMoveFrom = null;
         // The player cannot select pieces during Black's turn; only the AI path passes isAI.
         if (CurrentTurnColor == CheckerColor.Black && !isAI)
         {
@@ -161,7 +161,7 @@ public class SquareManager : MonoBehaviour
                 var destionation = isAI ? AiDestinationColor : PlayerDestinationColor;
                 SetColors(start, destionation);
                 checkerBox.HighlightSquare();
-                _boxToMoveFrom2 = checkerBox;
+                _boxToMoveFrom = checkerBox;
                 foreach (var potentialDestination in potentialDestinatios)
                 {
                     // Destinations come from CheckSpace bounds checks, so a matching square should
@@ -453,8 +453,8 @@ public class SquareManager : MonoBehaviour
     /// </summary>
     public void MovePiece (CheckerBox destination)
     {
-        CheckerBox boxToMoveFrom = _boxToMoveFrom2;
-        _boxToMoveFrom2 = null;
+        CheckerBox boxToMoveFrom = _boxToMoveFrom;
+        _boxToMoveFrom = null;
         MovePiece(destination, boxToMoveFrom);
     }
 
@@ -470,7 +470,7 @@ public class SquareManager : MonoBehaviour
     /// <summary>
     /// Locks are cleared first, so a pending extra-jump lock never survives into the next move.
     /// </summary>
-    public void MovePiece (CheckerBox destinationCheckerBox, CheckerBox _boxToMoveFrom)
+    public void MovePiece (CheckerBox destinationCheckerBox, CheckerBox boxToMoveFrom)
     {
         ResetLocks();
         _isMoving = true;
@@ -478,15 +478,15 @@ public class SquareManager : MonoBehaviour
 
         // With no origin the method returns with _isMoving still true, which blocks new selections
         // until something clears it.
-        if (_boxToMoveFrom == null)
+        if (boxToMoveFrom == null)
         {
             return;
         }
 
         CheckerPiece pieceToMove = null;
-        if (_boxToMoveFrom.CurrentCheckers.Count > 0)
+        if (boxToMoveFrom.CurrentCheckers.Count > 0)
         {
-            pieceToMove = _boxToMoveFrom.CurrentCheckers[0];
+            pieceToMove = boxToMoveFrom.CurrentCheckers[0];
             if (!pieceToMove)
             {
                 Debug.Log("Piece to Move is missing!");
@@ -514,30 +514,30 @@ public class SquareManager : MonoBehaviour
         var newPosition = destinationCheckerBox.transform.position;
         // A board step of more than one column can only be a jump; the captured square is the one
         // directly between origin and destination.
-        if (Math.Abs(destinationCheckerBox.Coordinates.x - _boxToMoveFrom.Coordinates.x) > 1)
+        if (Math.Abs(destinationCheckerBox.Coordinates.x - boxToMoveFrom.Coordinates.x) > 1)
         {
             _isJumping = true;
             // Keeps the landing square as the selection, so a follow-up jump starts from where the
             // piece stopped.
-            _boxToMoveFrom2 = destinationCheckerBox;
+            _boxToMoveFrom = destinationCheckerBox;
 
             int midX = 0;
             int midY = 0;
-            if (destinationCheckerBox.Coordinates.x > _boxToMoveFrom.Coordinates.x)
+            if (destinationCheckerBox.Coordinates.x > boxToMoveFrom.Coordinates.x)
             {
-                midX = _boxToMoveFrom.Coordinates.x + 1;
+                midX = boxToMoveFrom.Coordinates.x + 1;
             }
             else
             {
-                midX = _boxToMoveFrom.Coordinates.x - 1;
+                midX = boxToMoveFrom.Coordinates.x - 1;
             }
-            if (destinationCheckerBox.Coordinates.y > _boxToMoveFrom.Coordinates.y)
+            if (destinationCheckerBox.Coordinates.y > boxToMoveFrom.Coordinates.y)
             {
-                midY = _boxToMoveFrom.Coordinates.y + 1;
+                midY = boxToMoveFrom.Coordinates.y + 1;
             }
             else
             {
-                midY = _boxToMoveFrom.Coordinates.y - 1;
+                midY = boxToMoveFrom.Coordinates.y - 1;
             }
             var middleCheckerBox = CheckerBoxes.FirstOrDefault(x => x.Coordinates == new Vector2Int(midX, midY));
             if (middleCheckerBox != null && middleCheckerBox.CurrentCheckers.Count > 0)
@@ -777,7 +777,7 @@ public class SquareManager : MonoBehaviour
         }
         _isMoving = false;
         _isJumping = false;
-        _boxToMoveFrom2 = null;
+        _boxToMoveFrom = null;
         foreach (var checkerBox in CheckerBoxes)
         {
             checkerBox.DeHighlightSquare();
